@@ -63,6 +63,7 @@ namespace KGnPawebWCF
             CheckLogin();
             object packet = Packet(ProviderName);
             RecsOut = Count;
+            OwnerData = CommandText;
             return packet;
         }
 
