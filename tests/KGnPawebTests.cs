@@ -38,9 +38,14 @@ namespace KGnPawebBD.Tests
             return server.ProgramLogin(new object[] { "ana", password }, out dataOut, out error);
         }
 
-        private void Connect()
+        private void SetAppserver()
         {
             server.Set_Appserver("localhost:" + port, "KGnPawebWCF");
+        }
+
+        private void Connect()
+        {
+            SetAppserver();
             object dataOut;
             string error;
             Assert.Equal(0, Login("clave", out dataOut, out error));
@@ -78,7 +83,7 @@ namespace KGnPawebBD.Tests
         [Fact]
         public void SetAppserverAndProgramLogin_OpenASession()
         {
-            server.Set_Appserver("localhost:" + port, "KGnPawebWCF");
+            SetAppserver();
             object dataOut;
             string error;
             Assert.Equal(0, Login("clave", out dataOut, out error));
@@ -142,7 +147,7 @@ namespace KGnPawebBD.Tests
         [Fact]
         public void ActualizarSalidas_ReachesTheServer()
         {
-            server.Set_Appserver("localhost:" + port, "KGnPawebWCF");
+            SetAppserver();
             Assert.Contains("ProgramLogin", Assert.Throws<COMException>(() => server.ActualizarSalidas("KNmEmple")).Message);
             Connect();
             server.ActualizarSalidas("KNmEmple");
@@ -167,7 +172,7 @@ namespace KGnPawebBD.Tests
         [Fact]
         public void AsignaEmpresa_ReachesTheServer()
         {
-            server.Set_Appserver("localhost:" + port, "KGnPawebWCF");
+            SetAppserver();
             Assert.Contains("ProgramLogin", Assert.Throws<COMException>(() => server.AsignaEmpresa(new object[] { "01" })).Message);
             Connect();
             server.AsignaEmpresa(new object[] { "01" });
@@ -210,7 +215,7 @@ namespace KGnPawebBD.Tests
         [Fact]
         public void ServerFaults_ReachTheCallerAsCOMExceptionWithTheirText()
         {
-            server.Set_Appserver("localhost:" + port, "KGnPawebWCF");
+            SetAppserver();
             Assert.Contains("ProgramLogin", Assert.Throws<COMException>(() => server.BuscarFechaServidor()).Message);
             Connect();
             Assert.Contains("dspNone", Assert.Throws<COMException>(() => GetRecords("dspNone", DBNull.Value, "")).Message);
