@@ -98,7 +98,7 @@ namespace KGnPawebBD
                 if (objReturn == null)
                 {
                     // A null result is returned to COM as DBNull.Value, never as null, on both the
-                    // normal path and the retry paths.
+                    // normal path and the retry path.
                     return DBNull.Value;
                 }
                 else
@@ -130,22 +130,10 @@ namespace KGnPawebBD
                     return objReturn;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                // ApplyUpdates also retries on timeout. This resends the same Delta, so a request
-                // that timed out after the server had applied it can be applied twice.
-                InicializaServer();
-                objReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                //conversion manual de objetos diferentes a DBNull
-                if (objReturn == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    //se devuelve cuando se llama normalmente al procedimiento
-                    return objReturn;
-                }
+                // A timeout is not retried: the server may already have applied the Delta.
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -572,9 +560,8 @@ namespace KGnPawebBD
             }
             catch (CommunicationException)
             {
-                // EjecutarSQL is retried once after logging in again, both on a dropped connection
-                // and on a timeout. A statement that timed out after the server had run it will
-                // run a second time.
+                // EjecutarSQL is retried once after logging in again on a dropped connection. A
+                // timeout is not retried, since the server may already have run the statement.
                 InicializaServer();
                 Object[] arrParamentros;
                 // The input is cast again here because the variable from the try block is out of
@@ -586,16 +573,7 @@ namespace KGnPawebBD
                 pDataOUT = arrRetorno0;
                 return intRetorno0;
             }
-            catch (TimeoutException)
-            {
-                InicializaServer();
-                Object[] arrParamentros;
-                arrParamentros = (object[])pDataIN;
-                Object[] arrRetorno1;
-                int intRetorno1 = com.EjecutarSQL(arrParamentros, out arrRetorno1, out pStError);
-                pDataOUT = arrRetorno1;
-                return intRetorno1;
-            }
+            catch (TimeoutException e) { throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message); }
             catch (Exception e)
             {
                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -97,6 +98,12 @@ namespace KGnPawebBD.Tests
             Connect();
             Assert.Same(DBNull.Value, Apply("dspApply", "delta"));
             Assert.Equal("delta", Text(GetRecords("dspApply", new object[] { 1 }, "SELECT")));
+            // The stand-in's store is held, so the server applies the delta only after the call has
+            // timed out: the timeout is reported and the delta is not sent again.
+            var channel = (IContextChannel)typeof(KGnPaweb).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            lock (typeof(KGnPawebWCF.KGnPawebWCF).GetField("Providers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+                Assert.Contains(Inactivity, Assert.Throws<COMException>(() => Apply("dspApply", "tarde")).Message);
         }
 
         [Fact]
