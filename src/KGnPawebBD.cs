@@ -61,11 +61,9 @@ namespace KGnPawebBD
             // called once. Before that, g_valueA, g_valueB and g_data_in are null, and those nulls
             // are what get sent.
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin reports failure by returning 1, and InicializaServer turns that into a
-            // COMException carrying the server's error text. Any other return value counts as
-            // success, including the 0 that ProgramLogin returns when the login call itself hits a
-            // CommunicationException or TimeoutException. After such a failed login, the caller
-            // goes on to retry on the channel that just failed.
+            // ProgramLogin reports failure by returning 1, also when the login call itself hits a
+            // CommunicationException or TimeoutException, and InicializaServer turns that into a
+            // COMException carrying the error text, so the caller does not retry.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -363,14 +361,13 @@ namespace KGnPawebBD
             }
             catch (CommunicationException cex) 
             {
-                // Connection and timeout failures during login are returned as 0 with the message,
-                // not thrown. Callers must check p_txtError as well as the return value, because 0
-                // is not the failure code that InicializaServer checks for.
+                // Connection and timeout failures during login are returned as the failure code 1
+                // with the message, not thrown.
                 p_data_out = 0;
                 p_txtError = cex.Message; 
-                return 0;
+                return 1;
             }
-            catch (TimeoutException te) { p_data_out = 0; p_txtError = te.Message; return 0; }
+            catch (TimeoutException te) { p_data_out = 0; p_txtError = te.Message; return 1; }
             catch (Exception e)
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);

@@ -280,13 +280,13 @@ namespace KGnPawebBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_WithNoServerReturnsZeroAndAReplayedRefusedLoginThrows()
+        public void ProgramLogin_WithNoServerReturnsOneAndAReplayedRefusedLoginThrows()
         {
             Connect();
             host.Abort();
             object dataOut;
             string error;
-            Assert.Equal(0, Login("clave", out dataOut, out error));
+            Assert.Equal(1, Login("clave", out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.False(string.IsNullOrEmpty(error));
 
