@@ -75,9 +75,11 @@ namespace KGnPawebBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing it. Dispose only ever closes the
-            // channel held at that moment. The contract requires a session, so each new channel
-            // starts a new server session, and the login has to be repeated on it.
+            // The old channel is aborted and a new one replaces it. The contract requires a
+            // session, so each new channel starts a new server session, and the login has to be
+            // repeated on it.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKGnPawebWCF>(valueA, valueB).Channel;
         }
 
@@ -581,9 +583,8 @@ namespace KGnPawebBD
         {
             if (com != null)
             {
-                // Closing a faulted channel throws, so a faulted channel is aborted instead. Only
-                // the current channel is released; channels replaced by Set_Appserver are left
-                // open.
+                // Closing a faulted channel throws, so a faulted channel is aborted instead.
+                // Channels replaced by Set_Appserver were already aborted there.
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
