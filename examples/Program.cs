@@ -16,7 +16,7 @@ namespace Example
             object dataOut;
             string error;
             int login = server.ProgramLogin(new object[] { args[2], args[3] }, out dataOut, out error);
-            if (login == 1 || !string.IsNullOrEmpty(error))
+            if (login == 1)
             {
                 Console.WriteLine("Login refused: " + error);
                 server.Dispose();
