@@ -11,7 +11,7 @@ namespace KGnPawebBD
     [Guid("169D3714-EEF7-4474-82BF-5E5464448406")]
     public interface IKGnPaweb
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
 
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
 
@@ -42,8 +42,8 @@ namespace KGnPawebBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KGnPaweb()
@@ -58,9 +58,9 @@ namespace KGnPawebBD
         {
             // Reconnection replays the last endpoint values and the last login payload stored on
             // this instance. This only works after Set_Appserver and ProgramLogin have each been
-            // called once. Before that, g_valueA, g_valueB and g_data_in are null, and those nulls
+            // called once. Before that, g_servidor, g_servicio and g_data_in are null, and those nulls
             // are what get sent.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // ProgramLogin reports failure by returning 1, also when the login call itself hits a
             // CommunicationException or TimeoutException, and InicializaServer turns that into a
             // COMException carrying the error text, so the caller does not retry.
@@ -71,16 +71,16 @@ namespace KGnPawebBD
         }
        
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
             // The old channel is aborted and a new one replaces it. The contract requires a
             // session, so each new channel starts a new server session, and the login has to be
             // repeated on it.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKGnPawebWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKGnPawebWCF>(servidor, servicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

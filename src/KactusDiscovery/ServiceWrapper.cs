@@ -9,14 +9,14 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Makes the WCF client channel of contract T for the service named valueB at the host and
-    /// port valueA, over net.tcp, which gives the session that the contract requires.
+    /// Makes the WCF client channel of contract T for the service named servicio at the host and
+    /// port servidor, over net.tcp, which gives the session that the contract requires.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = (T)new DroppedConnection(factory.CreateChannel()).GetTransparentProxy();
         }
 
