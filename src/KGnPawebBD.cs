@@ -544,12 +544,12 @@ namespace KGnPawebBD
             try
             {
                 //Se declara el array de entrada
-                Object[] arrParamentros0;
+                Object[] arrParamentros;
                 //Se asigna el dataset de entrada 
-                arrParamentros0 = (object[])pDataIN;
+                arrParamentros = (object[])pDataIN;
                 //se declara la variable de regreso del retorno de la funcion/procedimiento
                 Object[] arrRetorno;
-                int intRetorno = com.EjecutarSQL(arrParamentros0, out arrRetorno, out pStError);
+                int intRetorno = com.EjecutarSQL(arrParamentros, out arrRetorno, out pStError);
                 pDataOUT = arrRetorno;
                 return intRetorno;
             }
@@ -567,10 +567,10 @@ namespace KGnPawebBD
                 // scope in this catch. The cast cannot fail at this point, since the same cast
                 // already succeeded before the call.
                 arrParamentros = (object[])pDataIN;                
-                Object[] arrRetorno0;
-                int intRetorno0 = com.EjecutarSQL(arrParamentros, out arrRetorno0, out pStError);
-                pDataOUT = arrRetorno0;
-                return intRetorno0;
+                Object[] arrRetorno;
+                int intRetorno = com.EjecutarSQL(arrParamentros, out arrRetorno, out pStError);
+                pDataOUT = arrRetorno;
+                return intRetorno;
             }
             catch (TimeoutException e) { throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message); }
             catch (Exception e)
