@@ -498,8 +498,7 @@ namespace KGnPawebBD
                 //Se envian los parametros al servidor
                 Object[] arrParametrosIN;
                 arrParametrosIN = (object[])pDataIN;
-                int intRetorno = com.GenerarRMT(arrParametrosIN);
-                return intRetorno;
+                return com.GenerarRMT(arrParametrosIN);
             }
             catch (FaultException ex)
             {
